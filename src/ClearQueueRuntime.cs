@@ -52,7 +52,7 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
                 queueClient.ConnectToAzureStorage(storageClient);
                 // The queue call runs through ThreadExecution with this runtime as owner, so an
                 // abort surfaces as AmAbortException.
-                ThreadExecution.Execute(delegate() { queueClient.ClearQueue(queueName); }, Owner: this);
+                ThreadExecution.Execute(delegate() { queueClient.ClearQueue(queueName); }, activityRuntime: this);
             }
             catch (AmAbortException)
             {

@@ -54,7 +54,7 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
                 tableClient.ConnectToAzureStorage(storageClient);
                 // Deletes may be partly done when an error is thrown; nothing here rolls them
                 // back.
-                ThreadExecution.Execute(delegate() { tableClient.DeleteEntities(tableName, query); }, Owner: this);
+                ThreadExecution.Execute(delegate() { tableClient.DeleteEntities(tableName, query); }, activityRuntime: this);
             }
             catch (AmAbortException)
             {

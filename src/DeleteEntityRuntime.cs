@@ -52,7 +52,7 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
                 TableClient tableClient = new TableClient();
                 tableClient.ConnectToAzureStorage(storageClient);
                 // The entity is addressed only by table, partition key and row key.
-                ThreadExecution.Execute(delegate() { tableClient.DeleteEntity(tableName, partitionKey, rowKey); }, Owner: this);
+                ThreadExecution.Execute(delegate() { tableClient.DeleteEntity(tableName, partitionKey, rowKey); }, activityRuntime: this);
             }
             catch (AmAbortException)
             {

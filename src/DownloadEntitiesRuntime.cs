@@ -64,7 +64,7 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
                 tableClient.ConnectToAzureStorage(storageClient);
                 // Argument order here is header, types, nulls, unlike the order the options are
                 // read in.
-                ThreadExecution.Execute(delegate() { tableClient.DownloadEntities(tableName, file, useColumnHeader, includeColumnTypes, includeNullValues); }, Owner: this);
+                ThreadExecution.Execute(delegate() { tableClient.DownloadEntities(tableName, file, useColumnHeader, includeColumnTypes, includeNullValues); }, activityRuntime: this);
             }
             catch (AmAbortException)
             {

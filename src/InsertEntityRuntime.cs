@@ -65,7 +65,7 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
                 tableClient.ConnectToAzureStorage(storageClient);
                 // An existing entity with the same keys surfaces through the storage error
                 // mapping, with the table name as the resource.
-                ThreadExecution.Execute(delegate() { tableClient.InsertEntity(tableName, entity); }, Owner: this);
+                ThreadExecution.Execute(delegate() { tableClient.InsertEntity(tableName, entity); }, activityRuntime: this);
             }
             catch (AmAbortException)
             {

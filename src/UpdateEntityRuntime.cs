@@ -77,7 +77,7 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
                 tableClient.ConnectToAzureStorage(storageClient);
                 // The current keys locate the existing entity, while the entity carries the
                 // possibly new keys.
-                ThreadExecution.Execute(delegate() { tableClient.UpdateEntity(tableName, partitionKey, rowKey, entity); }, Owner: this);
+                ThreadExecution.Execute(delegate() { tableClient.UpdateEntity(tableName, partitionKey, rowKey, entity); }, activityRuntime: this);
             }
             catch (AmAbortException)
             {

@@ -58,7 +58,7 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
                 tableClient.ConnectToAzureStorage(storageClient);
                 // useColumnHeader tells the client whether the file's first line holds column
                 // names.
-                ThreadExecution.Execute(delegate() { tableClient.UploadEntities(tableName, file, useColumnHeader); }, Owner: this);
+                ThreadExecution.Execute(delegate() { tableClient.UploadEntities(tableName, file, useColumnHeader); }, activityRuntime: this);
             }
             catch (AmAbortException)
             {

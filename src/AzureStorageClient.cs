@@ -1,0 +1,101 @@
+using System;
+using System.Net;
+using Automate.Plugins.AzureStorage.Constructs;
+using AutoMate.Plugins.Web.Constructs;
+using Microsoft.WindowsAzure.Storage;
+using Microsoft.WindowsAzure.Storage.Auth;
+using Microsoft.WindowsAzure.StorageClient.Protocol;
+using CodedStorageException = Microsoft.WindowsAzure.StorageClient.StorageException;
+
+namespace Automate.Plugins.AzureStorage.Client
+{
+    /// <summary>
+    /// The connection that the blob, queue and table clients share: account and key (anonymous
+    /// without a key), endpoints, timeout and proxy; a failure of the storage library is handed on
+    /// as a coded StorageException.
+    /// </summary>
+    public abstract class AzureStorageClient
+    {
+        private TimeSpan? timeout;
+
+        protected CloudStorageAccount Account { get; private set; }
+
+        /// <summary>
+        /// Passed to every storage call, so that each request goes through the connection's proxy.
+        /// </summary>
+        protected OperationContext Context { get; private set; }
+
+        public void ConnectToAzureStorage(AzureStorgeConfigConstruct config)
+        {
+            var credentials = string.IsNullOrWhiteSpace(config.AccessKeyID)
+                ? new StorageCredentials()
+                : new StorageCredentials(config.AccountName, config.AccessKeyID);
+            Account = new CloudStorageAccount(credentials,
+                Endpoint(config, config.BlobEndpoint, "blob"),
+                Endpoint(config, config.QueueEndpoint, "queue"),
+                Endpoint(config, config.TableEndpoint, "table"),
+                null);
+            timeout = config.Timeout > 0 ? TimeSpan.FromSeconds(config.Timeout) : (TimeSpan?)null;
+
+            Context = new OperationContext();
+            var proxy = config.Proxy;
+            if (proxy != null && proxy.Type == ProxyType.Use_Custom_Proxy)
+            {
+                var webProxy = new WebProxy(proxy.Server, proxy.Port);
+                if (proxy.Username != null)
+                {
+                    webProxy.Credentials = new NetworkCredential(proxy.Username, proxy.Password);
+                }
+                Context.SendingRequest += (sender, e) => e.Request.Proxy = webProxy;
+            }
+        }
+
+        /// <summary>
+        /// Gives a service client's default request options the connection's timeout.
+        /// </summary>
+        protected void SetTimeout(IRequestOptions options)
+        {
+            if (timeout.HasValue)
+            {
+                options.ServerTimeout = timeout;
+                options.MaximumExecutionTime = timeout;
+            }
+        }
+
+        /// <summary>
+        /// Runs a storage call, handing a failure of the library on as a coded StorageException
+        /// with the service's own message.
+        /// </summary>
+        protected static T Run<T>(Func<T> call)
+        {
+            try
+            {
+                return call();
+            }
+            catch (StorageException e)
+            {
+                var error = e.RequestInformation == null ? null : e.RequestInformation.ExtendedErrorInformation;
+                throw new CodedStorageException(
+                    ErrorResponse.ToErrorCode(e.RequestInformation == null ? 0 : e.RequestInformation.HttpStatusCode, error == null ? null : error.ErrorCode),
+                    error == null || string.IsNullOrEmpty(error.ErrorMessage) ? e.Message : error.ErrorMessage,
+                    e);
+            }
+        }
+
+        protected static void Run(Action call)
+        {
+            Run(() =>
+            {
+                call();
+                return true;
+            });
+        }
+
+        private static Uri Endpoint(AzureStorgeConfigConstruct config, string endpoint, string service)
+        {
+            return new Uri(string.IsNullOrWhiteSpace(endpoint)
+                ? string.Format("{0}://{1}.{2}.core.windows.net", config.Protocol, config.AccountName, service)
+                : endpoint);
+        }
+    }
+}

@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Globalization;
 using System.Net;
+using AutoMate.Plugins.Types;
 using Automate.Plugins.AzureStorage.Constructs;
 using AutoMate.Plugins.Web.Constructs;
 using Microsoft.WindowsAzure.Storage;
@@ -41,12 +45,12 @@ namespace Automate.Plugins.AzureStorage.Client
             var proxy = config.Proxy;
             if (proxy != null && proxy.Type == ProxyType.Use_Custom_Proxy)
             {
-                var webProxy = new WebProxy(proxy.Server, proxy.Port);
+                var customProxy = new CustomProxy(new UriBuilder("http", proxy.Server, proxy.Port).Uri);
                 if (proxy.Username != null)
                 {
-                    webProxy.Credentials = new NetworkCredential(proxy.Username, proxy.Password);
+                    customProxy.Credentials = new NetworkCredential(proxy.Username, proxy.Password);
                 }
-                Context.SendingRequest += (sender, e) => e.Request.Proxy = webProxy;
+                Context.SendingRequest += (sender, e) => e.Request.Proxy = customProxy;
             }
         }
 
@@ -89,6 +93,87 @@ namespace Automate.Plugins.AzureStorage.Client
                 call();
                 return true;
             });
+        }
+
+        /// <summary>
+        /// Puts the given metadata pairs over the stored ones, or in their place with clear.
+        /// </summary>
+        protected static void MergeMetadata(IDictionary<string, string> stored, NameValueCollection pairs, bool clear)
+        {
+            if (clear)
+            {
+                stored.Clear();
+            }
+            foreach (string name in pairs)
+            {
+                stored[name] = pairs[name];
+            }
+        }
+
+        protected static DataSet NewDataSet(params string[] columns)
+        {
+            var dataSet = new DataSet();
+            foreach (string column in columns)
+            {
+                dataSet.Columns.Add(column);
+            }
+            return dataSet;
+        }
+
+        /// <summary>
+        /// Adds a row of values, and of metadata pairs when there are any, by column name; a name
+        /// that has no column yet gets one.
+        /// </summary>
+        protected static void AddRow(DataSet dataSet, IDictionary<string, object> values, IDictionary<string, string> metadata = null)
+        {
+            var cells = new Dictionary<string, string>();
+            foreach (var value in values)
+            {
+                cells[value.Key] = Convert.ToString(value.Value, CultureInfo.InvariantCulture);
+            }
+            foreach (var pair in metadata ?? new Dictionary<string, string>())
+            {
+                cells[pair.Key] = pair.Value;
+            }
+            foreach (string name in cells.Keys)
+            {
+                if (!dataSet.Columns.Contains(name))
+                {
+                    dataSet.Columns.Add(name);
+                }
+            }
+            var row = dataSet.NewRow();
+            foreach (var cell in cells)
+            {
+                row[cell.Key] = cell.Value;
+            }
+            dataSet.Rows.Add(row);
+        }
+
+        /// <summary>
+        /// A proxy server that every request goes through, those to this machine too (the
+        /// framework's WebProxy lets those bypass it).
+        /// </summary>
+        private class CustomProxy : IWebProxy
+        {
+            private readonly Uri address;
+
+            public CustomProxy(Uri address)
+            {
+                this.address = address;
+            }
+
+            public ICredentials Credentials { get; set; }
+
+            public Uri GetProxy(Uri destination)
+            {
+                return address;
+            }
+
+            public bool IsBypassed(Uri host)
+            {
+                return false;
+            }
         }
 
         private static Uri Endpoint(AzureStorgeConfigConstruct config, string endpoint, string service)

@@ -19,7 +19,7 @@ namespace AutoMate.Plugins.Azure.Tests
         public void SessionServesLaterStepsUntilEndSessionDisposesIt()
         {
             var steps = new Steps();
-            steps.Run("<step activity='CreateSession' SessionName='s1' Timeout='30' " + Steps.Connection + "/>");
+            steps.Run("CreateSession", "SessionName='s1' Timeout='30'");
             var session = (AzureStorgeConfigConstruct)steps.Runner.Action.Sessions["s1"];
             Assert.Equal("devstoreaccount1", session.AccountName);
             Assert.Equal(Steps.Key, session.AccessKeyID);
@@ -30,9 +30,9 @@ namespace AutoMate.Plugins.Azure.Tests
             probe.Execute(new ExecuteArgs { Binder = new CredentialsControlBinder { Provider = ConnectionType.UseSession, SessionName = "s1" } });
             Assert.Same(session, probe.Connection);
 
-            steps.Run("<step activity='EndSession' SessionName='s1'/>");
+            steps.Run("EndSession", "SessionName='s1'");
             Assert.Null(session.AccessKeyID);
-            var error = Assert.Throws<AutoMateException>(() => steps.Run("<step activity='EndSession' SessionName='s1'/>"));
+            var error = steps.Fails("EndSession", "SessionName='s1'");
             Assert.Contains("\"s1\"", error.Message);
         }
 

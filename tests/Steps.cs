@@ -1,4 +1,7 @@
+using System;
+using System.Data;
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 using AutoMate.Plugins.Activities;
 using AutoMate.Plugins.Azure.Runtime;
@@ -6,6 +9,8 @@ using AutoMate.Plugins.Azure.Runtime.Activities.Azure;
 using AutoMate.Plugins.Data;
 using AutoMate.Plugins.Runtime;
 using Automate.Plugins.AzureStorage.Constructs;
+using Microsoft.WindowsAzure.Storage;
+using Xunit;
 
 namespace AutoMate.Plugins.Azure.Tests
 {
@@ -17,23 +22,47 @@ namespace AutoMate.Plugins.Azure.Tests
     {
         public const string Key = "Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==";
 
+        public const string Endpoints = "Protocol='http' BlobEndpoint='http://127.0.0.1:10000/devstoreaccount1'"
+            + " QueueEndpoint='http://127.0.0.1:10001/devstoreaccount1' TableEndpoint='http://127.0.0.1:10002/devstoreaccount1'";
+
         /// <summary>
         /// A step's connection attributes for Azurite's development account.
         /// </summary>
-        public const string Connection = "AccName='devstoreaccount1' AccessKey='" + Key + "' Protocol='http'"
-            + " BlobEndpoint='http://127.0.0.1:10000/devstoreaccount1' QueueEndpoint='http://127.0.0.1:10001/devstoreaccount1'"
-            + " TableEndpoint='http://127.0.0.1:10002/devstoreaccount1'";
+        public const string Connection = "AccName='devstoreaccount1' AccessKey='" + Key + "' " + Endpoints;
+
+        /// <summary>
+        /// The same account, for reading back through the storage library what a step did.
+        /// </summary>
+        public static readonly CloudStorageAccount Account = CloudStorageAccount.DevelopmentStorageAccount;
 
         public Steps()
         {
-            Runner = new TaskRunner(System.AppDomain.CurrentDomain.BaseDirectory, new StringWriter());
+            Runner = new TaskRunner(AppDomain.CurrentDomain.BaseDirectory, new StringWriter());
         }
 
         public TaskRunner Runner { get; private set; }
 
-        public ActivityRuntime Run(string step)
+        /// <summary>
+        /// A name of its own for a test's container, queue or table.
+        /// </summary>
+        public static string Unique(string prefix)
         {
-            return Runner.RunStep(XElement.Parse(step));
+            return prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
+        }
+
+        public static string[] Column(DataTable dataSet, string column)
+        {
+            return dataSet.Rows.Cast<DataRow>().Select(row => row[column].ToString()).ToArray();
+        }
+
+        public ActivityRuntime Run(string activity, string attributes, string children = "", string connection = Connection)
+        {
+            return Runner.RunStep(XElement.Parse("<step activity='" + activity + "' " + connection + " " + attributes + ">" + children + "</step>"));
+        }
+
+        public AutoMateException Fails(string activity, string attributes, string children = "", string connection = Connection)
+        {
+            return Assert.ThrowsAny<AutoMateException>(() => Run(activity, attributes, children, connection));
         }
     }
 
@@ -49,7 +78,7 @@ namespace AutoMate.Plugins.Azure.Tests
             return CreateAzureStorageClient(binder);
         }
 
-        public void MapError(System.Exception exception, ErrorArgs args)
+        public void MapError(Exception exception, ErrorArgs args)
         {
             GetAzureStorageError(exception, args);
         }

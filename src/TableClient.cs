@@ -155,7 +155,7 @@ namespace Automate.Plugins.AzureStorage.Client
             var columns = header == null
                 ? Enumerable.Range(0, rows.Max(row => (int?)row.Length) ?? 0).Select(index => index < 2 ? new[] { "PartitionKey", "RowKey" }[index] : "Column" + (index + 1)).ToArray()
                 : header.Select(column => column.Split(':')[0]).ToArray();
-            var types = header == null ? new string[columns.Length] : header.Select(column => column.Contains(':') ? column.Split(':')[1] : "String").ToArray();
+            var types = header == null ? Enumerable.Repeat("String", columns.Length).ToArray() : header.Select(column => column.Contains(':') ? column.Split(':')[1] : "String").ToArray();
 
             Run(() =>
             {
@@ -175,7 +175,7 @@ namespace Automate.Plugins.AzureStorage.Client
                         }
                         else if (row[index].Length > 0)
                         {
-                            entity.Properties.Add(columns[index], Column.ConvertToStandardType(row[index], types[index] ?? "String"));
+                            entity.Properties.Add(columns[index], Column.ConvertToStandardType(row[index], types[index]));
                         }
                     }
                     table.Execute(TableOperation.Insert(entity), null, Context);

@@ -79,8 +79,10 @@ namespace Automate.Plugins.AzureStorage.Client
             catch (StorageException e)
             {
                 var error = e.RequestInformation == null ? null : e.RequestInformation.ExtendedErrorInformation;
+                // An answer without a body (to a HEAD request) gives its code in a header only.
+                var errorCode = error != null ? error.ErrorCode : e.RequestInformation == null ? null : e.RequestInformation.ErrorCode;
                 throw new CodedStorageException(
-                    ErrorResponse.ToErrorCode(e.RequestInformation == null ? 0 : e.RequestInformation.HttpStatusCode, error == null ? null : error.ErrorCode),
+                    ErrorResponse.ToErrorCode(e.RequestInformation == null ? 0 : e.RequestInformation.HttpStatusCode, errorCode),
                     error == null || string.IsNullOrEmpty(error.ErrorMessage) ? e.Message : error.ErrorMessage,
                     e);
             }
@@ -121,19 +123,20 @@ namespace Automate.Plugins.AzureStorage.Client
         }
 
         /// <summary>
-        /// Adds a row of values, and of metadata pairs when there are any, by column name; a name
-        /// that has no column yet gets one.
+        /// Adds a row of values, and of metadata pairs when there are any, by column name (in any
+        /// case, as the dataset's columns are); a name that has no column yet gets one. A metadata
+        /// pair named like one of the values gives way to it.
         /// </summary>
         protected static void AddRow(DataSet dataSet, IDictionary<string, object> values, IDictionary<string, string> metadata = null)
         {
-            var cells = new Dictionary<string, string>();
-            foreach (var value in values)
-            {
-                cells[value.Key] = Convert.ToString(value.Value, CultureInfo.InvariantCulture);
-            }
+            var cells = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             foreach (var pair in metadata ?? new Dictionary<string, string>())
             {
                 cells[pair.Key] = pair.Value;
+            }
+            foreach (var value in values)
+            {
+                cells[value.Key] = Convert.ToString(value.Value, CultureInfo.InvariantCulture);
             }
             foreach (string name in cells.Keys)
             {

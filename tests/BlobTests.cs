@@ -45,6 +45,7 @@ namespace AutoMate.Plugins.Azure.Tests
         {
             var container = Container();
             container.Metadata["owner"] = "ops";
+            container.Metadata["name"] = "not the container's";
             container.SetMetadata();
             blobs.GetContainerReference(name + "b").Create();
             var listing = steps.Run("ListContainers", "Prefix='" + name + "' ListingDetail='Metadata' Dataset='l'").Datasets["l"];
@@ -145,6 +146,9 @@ namespace AutoMate.Plugins.Azure.Tests
         {
             Container();
             var error = steps.Fails("DownloadBlob", "ContainerName='" + name + "' BlobName='missing.txt' ResultVariable='v'");
+            Assert.Equal(AzureStorageError.BLOB_NOT_FOUND, error.Code);
+            Assert.Contains("missing.txt", error.Message);
+            error = steps.Fails("SetBlobProperties", "ContainerName='" + name + "' BlobName='missing.txt' ContentType='text/plain'");
             Assert.Equal(AzureStorageError.BLOB_NOT_FOUND, error.Code);
             Assert.Contains("missing.txt", error.Message);
         }

@@ -181,12 +181,16 @@ namespace Automate.Plugins.AzureStorage.Client
         }
 
         /// <summary>
-        /// Copies the blob, then deletes the source with the snapshot option.
+        /// Copies the blob, then deletes the source with the snapshot option unless it is the
+        /// destination.
         /// </summary>
         public void RenameBlob(string sourceContainer, string sourceBlob, string destinationContainer, string destinationBlob, DeleteSnapshotsOption option)
         {
             CopyBlob(sourceContainer, sourceBlob, destinationContainer, destinationBlob);
-            DeleteBlob(sourceContainer, sourceBlob, option);
+            if (sourceContainer != destinationContainer || sourceBlob != destinationBlob)
+            {
+                DeleteBlob(sourceContainer, sourceBlob, option);
+            }
         }
 
         public void SnapShotBlob(string containerName, string blobName)

@@ -193,6 +193,8 @@ namespace AutoMate.Plugins.Azure.Tests
             steps.Run("RenameBlob", "SourceContainer='" + name + "' SourceBlob='old.txt' DestinationContainer='" + name + "' DestinationBlob='new.txt'");
             Assert.Equal("moved", container.GetBlockBlobReference("new.txt").DownloadText());
             Assert.False(source.Exists());
+            steps.Run("RenameBlob", "SourceContainer='" + name + "' SourceBlob='new.txt' DestinationContainer='" + name + "' DestinationBlob='new.txt'");
+            Assert.Equal("moved", container.GetBlockBlobReference("new.txt").DownloadText());
         }
 
         [Fact]

@@ -78,11 +78,11 @@ namespace Automate.Plugins.AzureStorage.Client
             }
             catch (StorageException e)
             {
-                var error = e.RequestInformation == null ? null : e.RequestInformation.ExtendedErrorInformation;
-                // An answer without a body (to a HEAD request) gives its code in a header only.
-                var errorCode = error != null ? error.ErrorCode : e.RequestInformation == null ? null : e.RequestInformation.ErrorCode;
+                var information = e.RequestInformation ?? new RequestResult();
+                var error = information.ExtendedErrorInformation;
                 throw new CodedStorageException(
-                    ErrorResponse.ToErrorCode(e.RequestInformation == null ? 0 : e.RequestInformation.HttpStatusCode, errorCode),
+                    // An answer without a body (to a HEAD request) gives its code in a header only.
+                    ErrorResponse.ToErrorCode(information.HttpStatusCode, error != null ? error.ErrorCode : information.ErrorCode),
                     error == null || string.IsNullOrEmpty(error.ErrorMessage) ? e.Message : error.ErrorMessage,
                     e);
             }

@@ -35,7 +35,7 @@ namespace AutoMate.Plugins.Azure.Runtime
             var threadEnded = false;
             Exception threadException = null;
 
-            var upgradeThread = new Thread(() => 
+            var workerThread = new Thread(() => 
             {
                 // Exceptions are caught on the worker and rethrown on the caller, since an
                 // uncaught one would end the process.
@@ -43,7 +43,7 @@ namespace AutoMate.Plugins.Azure.Runtime
                 catch (Exception e) { threadException = e; }
                 finally { threadEnded = true; }
             });
-            upgradeThread.Start();
+            workerThread.Start();
 
             // Every 100 ms this pumps messages, nudges progress and checks for abort.
             while (!threadEnded)
@@ -66,7 +66,7 @@ namespace AutoMate.Plugins.Azure.Runtime
                 {
                     // The worker is aborted and the caller gets AmAbortException, which each step
                     // rethrows.
-                    upgradeThread.Abort();
+                    workerThread.Abort();
                     throw new AmAbortException();
                 }
             }

@@ -28,8 +28,8 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
             Progress = 50;
 
             var binder = args.Binder as CreateSessionBinder;
-            // The session object must implement IDisposable or the cast throws.
-            Action.Sessions.Add(sessionName, (IDisposable)GetSessionObject(binder));
+            // The session object is disposed when its session ends.
+            Action.Sessions.Add(sessionName, GetSessionObject(binder));
 
             Progress = 90;
         }

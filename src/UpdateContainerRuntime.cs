@@ -55,10 +55,10 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
                 construct.MetaData.Add(Evaluate(metaDataParam.Name), Evaluate(metaDataParam.Value));
             }
 
-            // Each binder policy is converted by an explicit cast to the client-side construct.
+            // Each binder policy is a client-side construct and goes in as it is.
             foreach (SharedAccessPolicy sharedAccess in binder.SharedAccessPolicy)
             {
-                construct.Policies.Add((SharedAccessPolicyConstruct)sharedAccess);
+                construct.Policies.Add(sharedAccess);
             }
 
             Log(R.ActivityRunningAzureUpdateContainer, containerName);

@@ -17,7 +17,6 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            var parameters = args.Parameters;
             var binder = args.Binder as CopyBlobBinder;
             var azureconstruct = GetAzureClient(binder);
 

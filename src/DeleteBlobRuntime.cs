@@ -19,7 +19,6 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            var parameters = args.Parameters;
             var binder = args.Binder as DeleteBlobBinder;
             var azureconstruct = GetAzureClient(binder);
 

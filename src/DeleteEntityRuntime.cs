@@ -33,7 +33,6 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
 
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            AmlParam prms = args.Parameters;
             DeleteEntityBinder binder = args.Binder as DeleteEntityBinder;
 
             AzureStorgeConfigConstruct storageClient = GetAzureClient(binder);

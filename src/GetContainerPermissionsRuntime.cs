@@ -19,7 +19,6 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            var parameters = args.Parameters;
             var binder = args.Binder as GetContainerPermissionsBinder;
             var containerName = binder.RContainerName;
             var azureconstruct = GetAzureClient(binder);

@@ -23,7 +23,6 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
     {
         protected override void ExecuteStep( ExecuteArgs args)
         {
-            AutoMate.Plugins.Runtime.AmlParam parameters = args.Parameters;
             PeekMessagesBinder binder = args.Binder as PeekMessagesBinder;
 
             AzureStorgeConfigConstruct azureClient = GetAzureClient(binder);
@@ -147,7 +146,6 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
 
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            AutoMate.Plugins.Runtime.AmlParam parameters = args.Parameters;
             PutMessageBinder binder = args.Binder as PutMessageBinder;
 
             AzureStorgeConfigConstruct azureClient = GetAzureClient(binder);
@@ -209,7 +207,6 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
 
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            AutoMate.Plugins.Runtime.AmlParam parameters = args.Parameters;
             DeleteMessageBinder binder = args.Binder as DeleteMessageBinder;
 
             AzureStorgeConfigConstruct azureClient = GetAzureClient(binder);
@@ -258,7 +255,6 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
     {
         protected override void ExecuteStep( ExecuteArgs args)
         {
-            AutoMate.Plugins.Runtime.AmlParam parameters = args.Parameters;
             ListTablesBinder binder = args.Binder as ListTablesBinder;
 
             AzureStorgeConfigConstruct azureClient = GetAzureClient(binder);
@@ -309,7 +305,6 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            AutoMate.Plugins.Runtime.AmlParam parameters = args.Parameters;
             CreateTableBinder binder = args.Binder as CreateTableBinder;
 
             AzureStorgeConfigConstruct azureClient = GetAzureClient(binder);
@@ -352,7 +347,6 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
     {
         protected override void ExecuteStep( ExecuteArgs args)
         {
-            AutoMate.Plugins.Runtime.AmlParam parameters = args.Parameters;
             DeleteTableBinder binder = args.Binder as DeleteTableBinder;
 
             AzureStorgeConfigConstruct azureClient = GetAzureClient(binder);

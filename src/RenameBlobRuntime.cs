@@ -22,7 +22,6 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
         /// <param name="args">Arguments</param>
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            var parameters = args.Parameters;
             var binder = args.Binder as RenameBlobBinder;
 
             var azureConfig = GetAzureClient(binder);

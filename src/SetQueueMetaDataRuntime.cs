@@ -20,7 +20,6 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            var parameters = args.Parameters;
             var binder = args.Binder as SetQueueMetaDataBinder;
             var azureconstruct = GetAzureClient(binder);
 

@@ -21,7 +21,6 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
         /// <param name="args">Arguments</param>
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            var parameters = args.Parameters;
             var binder = args.Binder as SnapshotBlobBinder;
 
             var azureConfig = GetAzureClient(binder);

@@ -34,7 +34,6 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
 
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            AmlParam prms = args.Parameters;
             UpdateEntityBinder binder = args.Binder as UpdateEntityBinder;
 
             AzureStorgeConfigConstruct storageClient = GetAzureClient(binder);

@@ -34,7 +34,6 @@ namespace AutoMate.Plugins.Azure.Runtime.Activities.Azure
 
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            AmlParam prms = args.Parameters;
             UploadEntitiesBinder binder = args.Binder as UploadEntitiesBinder;
 
             AzureStorgeConfigConstruct storageClient = GetAzureClient(binder);

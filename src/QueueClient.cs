@@ -64,7 +64,7 @@ namespace Automate.Plugins.AzureStorage.Client
 
         public DataSet PeekMessages(string name)
         {
-            return Messages(Run(() => Queue(name).PeekMessages(32, null, Context).ToList()), false);
+            return Messages(Run(() => Queue(name).PeekMessages(CloudQueueMessage.MaxNumberOfMessagesToPeek, null, Context).ToList()), false);
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace Automate.Plugins.AzureStorage.Client
                 var queue = Queue(name);
                 var taken = new List<CloudQueueMessage>();
                 List<CloudQueueMessage> batch;
-                while ((batch = queue.GetMessages(32, Seconds(visibilityTimeout), null, Context).ToList()).Count > 0)
+                while ((batch = queue.GetMessages(CloudQueueMessage.MaxNumberOfMessagesToPeek, Seconds(visibilityTimeout), null, Context).ToList()).Count > 0)
                 {
                     foreach (var message in batch)
                     {

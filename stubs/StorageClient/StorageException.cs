@@ -1,6 +1,7 @@
 // Stand-in for the 1.x storage client library, which no registry serves: the storage exception
 // and its error codes, and the reading of the service's error answer into a code.
 using System;
+using System.Net;
 
 namespace Microsoft.WindowsAzure.StorageClient
 {
@@ -66,13 +67,13 @@ namespace Microsoft.WindowsAzure.StorageClient.Protocol
             }
             switch (httpStatusCode)
             {
-                case 403:
+                case (int)HttpStatusCode.Forbidden:
                     return StorageErrorCode.AccessDenied;
-                case 404:
+                case (int)HttpStatusCode.NotFound:
                     return StorageErrorCode.ResourceNotFound;
-                case 409:
+                case (int)HttpStatusCode.Conflict:
                     return StorageErrorCode.ResourceAlreadyExists;
-                case 503:
+                case (int)HttpStatusCode.ServiceUnavailable:
                     return StorageErrorCode.ServiceTimeout;
                 default:
                     return StorageErrorCode.Unknown;

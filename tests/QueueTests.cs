@@ -81,7 +81,7 @@ namespace AutoMate.Plugins.Azure.Tests
             File.WriteAllText(file, "from file");
             steps.Run("PutMessage", "QueueName='" + name + "' Content='from text' TimeToLive='600'");
             steps.Run("PutMessage", "QueueName='" + name + "' File='" + file + "'");
-            var messages = queue.PeekMessages(32).ToList();
+            var messages = queue.PeekMessages(CloudQueueMessage.MaxNumberOfMessagesToPeek).ToList();
             Assert.Equal(new[] { "from text", "from file" }, messages.Select(message => message.AsString));
             Assert.True(messages[0].ExpirationTime < DateTimeOffset.UtcNow.AddMinutes(11));
         }
